@@ -19,6 +19,7 @@ namespace KPnParmeBD.ServiceReference {
         object AS_DataRequest(string ProviderName, object[] Data);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKPnParmeWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKPnParmeWCF/AS_GetProviderNamesResponse")]
+        [System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
         object AS_GetProviderNames();
 
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKPnParmeWCF/AS_GetParams", ReplyAction="http://kactus/IKPnParmeWCF/AS_GetParamsResponse")]
