@@ -67,11 +67,11 @@ namespace KPnParmeBD.Tests
             return kpn;
         }
 
-        static object[] Store(KPnParme kpn, string provider, params object[] rows)
+        static void Store(KPnParme kpn, string provider, params object[] rows)
         {
             int errorCount;
             object ownerData = null;
-            return kpn.AS_ApplyUpdates(provider, rows, 0, out errorCount, ref ownerData) as object[];
+            kpn.AS_ApplyUpdates(provider, rows, 0, out errorCount, ref ownerData);
         }
 
         [Fact]
