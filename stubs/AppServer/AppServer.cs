@@ -48,6 +48,11 @@ namespace AppServer
                 throw new FaultException("The session has not logged in");
         }
 
+        static string First(object[] values)
+        {
+            return values != null && values.Length > 0 ? values[0] as string : null;
+        }
+
         static List<object[]> Table(string provider)
         {
             lock (tables)
@@ -61,7 +66,7 @@ namespace AppServer
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
             Call("ProgramLogin", (object)pDataIN);
-            string user = pDataIN != null && pDataIN.Length > 0 ? pDataIN[0] as string : null;
+            string user = First(pDataIN);
             loggedIn = !string.IsNullOrEmpty(user);
             pDataOUT = loggedIn ? new object[] { user } : new object[0];
             pStError = loggedIn ? "" : "A user is needed to log in";
@@ -171,10 +176,11 @@ namespace AppServer
         public int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
             Call("EjecutarSQL", (object)pDataIN);
-            string statement = pDataIN != null && pDataIN.Length > 0 ? pDataIN[0] as string : null;
-            pDataOUT = string.IsNullOrEmpty(statement) ? new object[0] : new object[] { statement };
-            pStError = string.IsNullOrEmpty(statement) ? "The statement is empty" : "";
-            return string.IsNullOrEmpty(statement) ? 1 : 0;
+            string statement = First(pDataIN);
+            bool empty = string.IsNullOrEmpty(statement);
+            pDataOUT = empty ? new object[0] : new object[] { statement };
+            pStError = empty ? "The statement is empty" : "";
+            return empty ? 1 : 0;
         }
     }
 }
