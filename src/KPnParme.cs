@@ -55,9 +55,7 @@ namespace KPnParmeBD
             }
             catch (System.TimeoutException ex)
             {
-                InicializaServer();
-                object pData = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (pData == null) ? DBNull.Value : pData;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (System.Exception ex)
             {
@@ -455,12 +453,7 @@ namespace KPnParmeBD
             }
             catch (System.TimeoutException ex)
             {
-                InicializaServer();
-                object[] pArrPrograma = (object[])pDataIN;
-                object[] pDataOUTp;
-                int retVal = com.EjecutarSQL(pArrPrograma, out pDataOUTp, out pStError);
-                pDataOUT = pDataOUTp;
-                return retVal;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (System.Exception ex)
             {

@@ -74,6 +74,15 @@ namespace KPnParmeBD.Tests
             kpn.AS_ApplyUpdates(provider, rows, 0, out errorCount, ref ownerData);
         }
 
+        // Holds the server at its log line until the client times out: the call must end in a COMException, not be sent again.
+        // Mono's server stops taking sessions once a channel whose call timed out is closed, so that one stays open.
+        void TimesOut(KPnParme kpn, Action call)
+        {
+            lock (Console.Out)
+                Assert.Throws<COMException>(call);
+            clients.Remove(kpn);
+        }
+
         [Fact]
         public void Set_Appserver_reaches_the_server_at_that_host_and_port()
         {
@@ -136,6 +145,7 @@ namespace KPnParmeBD.Tests
             Assert.Equal(0, errorCount);
             Assert.Equal(new object[] { "bad" }, kpn.AS_ApplyUpdates("Apply", new object[] { "bad" }, 0, out errorCount, ref ownerData));
             Assert.Equal(1, errorCount);
+            TimesOut(kpn, () => kpn.AS_ApplyUpdates("Apply", new object[] { new object[] { 2 } }, 0, out errorCount, ref ownerData));
         }
 
         [Fact]
@@ -224,19 +234,21 @@ namespace KPnParmeBD.Tests
             Assert.Equal(new object[] { "SELECT 1" }, dataOut);
             Assert.Equal(1, kpn.EjecutarSQL(new object[] { "" }, out dataOut, out error));
             Assert.Equal("The statement is empty", error);
+            TimesOut(kpn, () => kpn.EjecutarSQL(new object[] { "UPDATE" }, out dataOut, out error));
         }
 
         [Fact]
         public void A_lost_session_is_opened_again_with_the_saved_login()
         {
             KPnParme kpn = Connect(), refused = Connect("");
+            Store(kpn, "Lost", new object[] { 1 }, new object[] { 2 });
             server.Host.Close();
             server.Host = AppServer.KactusAppServer.Open(server.Port);
-            object dataOut;
-            string error;
-            Assert.Equal(0, kpn.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
-            Assert.Equal(new object[] { "SELECT 1" }, dataOut);
-            COMException ex = Assert.Throws<COMException>(() => refused.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
+            // Mono's client sees the lost session as a TimeoutException, on which a read such as AS_GetRecords is retried.
+            int recsOut;
+            object parameters = "", ownerData = null;
+            Assert.Equal(new object[] { new object[] { 1 }, new object[] { 2 } }, kpn.AS_GetRecords("Lost", -1, out recsOut, 0, "", ref parameters, ref ownerData));
+            COMException ex = Assert.Throws<COMException>(() => refused.AS_GetRecords("Lost", -1, out recsOut, 0, "", ref parameters, ref ownerData));
             Assert.Equal("A user is needed to log in", ex.Message);
         }
 
