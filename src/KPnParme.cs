@@ -1,6 +1,5 @@
 using KactusDiscovery;
 using System;
-using System.Resources;
 using System.Runtime.InteropServices;
 
 namespace KPnParmeBD
@@ -47,7 +46,7 @@ namespace KPnParmeBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 object pData = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -87,14 +86,14 @@ namespace KPnParmeBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 object pData = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parameter, ref OwnerData);
                 Params = "";
                 return pData;
             }
-            catch (System.TimeoutException ex)
+            catch (System.TimeoutException)
             {
                 InicializaServer();
                 object pData = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parameter, ref OwnerData);
@@ -123,7 +122,7 @@ namespace KPnParmeBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_DataRequest(ProviderName, parameter);
@@ -148,7 +147,7 @@ namespace KPnParmeBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetProviderNames();
@@ -173,7 +172,7 @@ namespace KPnParmeBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
@@ -198,7 +197,7 @@ namespace KPnParmeBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
@@ -442,7 +441,7 @@ namespace KPnParmeBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 object[] pArrPrograma = (object[])pDataIN;
