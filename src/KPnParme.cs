@@ -71,7 +71,7 @@ namespace KPnParmeBD
                 Params = "";
 
             object[] parameter;
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
                 parameter = (object[])Params;
             else
                 parameter = new object[] { Params };
