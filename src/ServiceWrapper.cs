@@ -6,13 +6,13 @@ using System.ServiceModel.Description;
 
 namespace KactusDiscovery
 {
-    // Opens a session channel of contract T to the Kactus app server at valueA (host), valueB (port).
+    // Opens a session channel of contract T to the Kactus app server at host:port.
     public class ServiceWrapper<T>
     {
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress(string.Format("net.tcp://{0}:{1}/{2}", valueA, valueB, typeof(T).Name)));
+                new EndpointAddress(string.Format("net.tcp://{0}:{1}/{2}", host, port, typeof(T).Name)));
             KnownTypesSerializerBehavior.Apply(factory.Endpoint);
             Channel = factory.CreateChannel();
         }
